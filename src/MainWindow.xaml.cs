@@ -32,13 +32,13 @@ namespace ElraRen
                 else
                 {
                     System.Diagnostics.Process.Start(exeName);
-                    this.Close();
+                    //Erst schließen, nachdem StartupUri das Fenster angezeigt hat
+                    Dispatcher.BeginInvoke(new Action(this.Close));
                 }
             }
             else
             {
-                System.Diagnostics.Process.Start(exeName);
-                this.Close();
+                DownloadAndInstallNewestVersion();
             }
         }
 
@@ -54,7 +54,15 @@ namespace ElraRen
         public static bool isNewUpdateAvailable()
         {
             System.Version version = getVersion();
-            return getNewestVersionAvailable() > version;
+            try
+            {
+                return getNewestVersionAvailable() > version;
+            }
+            catch (WebException)
+            {
+                //Server nicht erreichbar: vorhandene Version starten
+                return false;
+            }
         }
 
         //Holt die Programm Versionsnummer aus der .exe Datei
@@ -75,7 +83,10 @@ namespace ElraRen
             {
                 File.Delete("JALBEDEX Briefing.exe.old");
             }
-            File.Move(exeName, "JALBEDEX Briefing.exe.old");
+            if (mainExecutableExists())
+            {
+                File.Move(exeName, "JALBEDEX Briefing.exe.old");
+            }
             WebClient client = new WebClient();
             client.DownloadFileAsync(new Uri(newestExeUrl), exeName);
             client.DownloadFileCompleted += (sender, e) =>
@@ -84,9 +95,15 @@ namespace ElraRen
                 if (e.Cancelled || e.Error != null)
                 {
                     File.Delete(exeName);
-                    File.Move("JALBEDEX Briefing.exe.old", exeName);
+                    if (File.Exists("JALBEDEX Briefing.exe.old"))
+                    {
+                        File.Move("JALBEDEX Briefing.exe.old", exeName);
+                    }
                 }
-                System.Diagnostics.Process.Start(exeName);
+                if (mainExecutableExists())
+                {
+                    System.Diagnostics.Process.Start(exeName);
+                }
                 this.Close();
             };
             client.DownloadProgressChanged += Client_DownloadProgressChanged;
